@@ -1,0 +1,12 @@
+/// <summary>
+/// Socket 相关
+/// </summary>
+class XXSocketConst
+{
+    /// <summary>
+    /// Intentionally empty: all socket logging routed through here is discarded.
+    /// </summary>
+    public static void XXSocketLog(string txt)
+    {
+    }
+}
