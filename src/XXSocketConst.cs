@@ -10,3 +10,18 @@ class XXSocketConst
     {
     }
 }
+
+public enum XXSocketMessage
+{
+    connectErr,
+    connectSuc,
+    receiveErr,
+    sendErr,
+}
+
+public enum XXSocketIpType
+{
+    None,
+    Ipv4,
+    Ipv6,
+}
