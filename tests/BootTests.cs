@@ -67,7 +67,7 @@ public class RemoteStartTests : GameTest
         Assert.Equal("127.0.0.1", XXConst.loginIp);
         Assert.Equal("20000", XXConst.loginPort);
         Assert.Equal(new[] { "login.proto" }, XXConst.protoAB.GetAllAssetNames());
-        Assert.Equal("remotefont", UIConfig.defaultFont);
+        Assert.True(PlayerLoop.RunUntil(() => UIConfig.defaultFont == "remotefont", 5));
         Assert.True(FontManager.sFontFactory.ContainsKey("remotefont"));
         server.Dispose();
     }

@@ -48,12 +48,19 @@ namespace UnityEngine
         public static int targetFrameRate = -1;
         public static string dataPath = FindAssets();
         static string _streamingAssetsPath;
-        public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "XXGame", "persistent");
+        static string _persistentDataPath = Path.Combine(Path.GetTempPath(), "XXGame", "persistent");
 
         public static string streamingAssetsPath
         {
             get { return _streamingAssetsPath ?? dataPath + "/StreamingAssets"; }
             set { _streamingAssetsPath = value; }
+        }
+
+        // Exists on a device, as in Unity.
+        public static string persistentDataPath
+        {
+            get { return Directory.CreateDirectory(_persistentDataPath).FullName; }
+            set { _persistentDataPath = value; }
         }
 
         // The repository's Assets/ folder, looked for upwards from the program's folder.
