@@ -8,7 +8,7 @@ using Xunit;
 // The code is full of static state: tests run one at a time, each on a new scene.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public abstract class GameTest
+public abstract class GameTest : IDisposable
 {
     protected readonly List<string> log = new List<string>();
     protected readonly string tempDir = Path.Combine(Path.GetTempPath(), "xxgame-test-" + Guid.NewGuid().ToString("N"));
@@ -28,6 +28,11 @@ public abstract class GameTest
         XXConst.luaAB = null;
         XXConst.getValueByKey = null;
         XXConst.bSendToDD = false;
+    }
+
+    public void Dispose()
+    {
+        if (Directory.Exists(tempDir)) Directory.Delete(tempDir, true);
     }
 
     // The scene of the game: "GameManager" with XXMain and "OpenInstall"; frames run until Lua has started.
