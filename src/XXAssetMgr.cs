@@ -33,8 +33,9 @@ class XXAssetMgr
             return;
         }
 
-        string pkgName = resType.Substring(resType.LastIndexOf("/") + 1);
-        string abName = resType.Replace("/", "@").ToLower() + ".unity3d";
+        XXUrl xxUrl = XXUtil.DecodeUrl(resType);
+        string pkgName = xxUrl.pkgName;
+        string abName = xxUrl.abName;
         XXABMgr.XAB_Fetch(abName, (ushort) (retryTimes > 0 ? retryTimes : 20), () =>
         {
             if (!abDic.ContainsKey(pkgName))
