@@ -47,7 +47,7 @@ public class XXDownload
         {
             // Appends a time-based query string so cached copies are not reused; pass isNet false
             // for file URLs, which must stay unchanged.
-            xxdwn_url += "?v=" + System.DateTime.Now.ToString("mmddhhmmss");
+            xxdwn_url += "?v=" + System.DateTime.Now.ToString("MMddHHmmss");
         }
 
         XXConst.mainMono.StartCoroutine(xxdwn_download());
@@ -78,6 +78,7 @@ public class XXDownload
                 XXConst.mainMono.StartCoroutine(xxdwn_download());
             }
 
+            request.Dispose();
             yield break;
         }
 
@@ -103,6 +104,7 @@ public class XXDownload
             XXDownLog("下载-完成:  " + xxdwn_url + "|" + xxdwn_targetPath);
         }
 
+        request.Dispose();
         yield return null;
     }
 

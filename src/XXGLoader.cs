@@ -78,6 +78,7 @@ public class XXGLoader : GLoader
            
             //加载资源
             string tmpUrl = url;
+            string loadUrl = url;
         
            
             if (tmpUrl.StartsWith("Icon/role/")||tmpUrl.StartsWith("Icon/pet"))
@@ -106,7 +107,7 @@ public class XXGLoader : GLoader
         
             XXABMgr.XAB_LoadTexture(tmpUrl, (path, texture) =>
             {
-                if (_url == url)
+                if (loadUrl == url)
                 {
                     //当前加载的资源是需要的资源
                     if (texture != null)

@@ -243,7 +243,13 @@ public class XXMain : MonoBehaviour
 
         XXDownload.DownloadFile(url, "", (result, _data) =>
         {
-            // No check on result; a failed download passes null data here.
+            // A failed download passes null data here.
+            if (result != XXDownload.XXDownEnum.ok)
+            {
+                Debug.Log("字体加载失败: " + url);
+                return;
+            }
+
             AssetBundle ab = AssetBundle.LoadFromMemory(_data);
             string[] abNames = ab.GetAllAssetNames();
             for (int i = 0; i < abNames.Length; i++)
@@ -358,29 +364,30 @@ public class XXMain : MonoBehaviour
 
         try
         {
-            // Double quotes are swapped for single ones because the message is pasted straight
-            // into a JSON string literal.
+            // Double quotes are swapped for single ones; the content is escaped as a JSON string.
             string msg = _msg.Replace("\"", "'");
             //发送到钉钉
             var request =
                 (HttpWebRequest) WebRequest.Create(url);
             request.Method = "POST";
             request.ContentType = "application/json";
-            string str = "{ \"msgtype\": \"text\", \"text\": {\"content\":  \" " + msg + " \"}}";
+            string str = "{ \"msgtype\": \"text\", \"text\": {\"content\":  " + JsonConvert.ToString(" " + msg + " ") + "}}";
             byte[] bs = Encoding.UTF8.GetBytes(str);
             request.ContentLength = bs.Length;
 
             // Synchronous HttpWebRequest inside a coroutine blocks the main thread until the
             // webhook responds.
-            var requestStream = request.GetRequestStream();
-            requestStream.Write(bs, 0, bs.Length);
-            requestStream.Close();
+            using (var requestStream = request.GetRequestStream())
+            {
+                requestStream.Write(bs, 0, bs.Length);
+            }
 
-            var response =
-                request.GetResponse().GetResponseStream();
-            Encoding encoding = Encoding.UTF8;
-            var reader = new StreamReader(response, encoding);
-            reader.ReadToEnd();
+            using (var response = request.GetResponse())
+            {
+                Encoding encoding = Encoding.UTF8;
+                var reader = new StreamReader(response.GetResponseStream(), encoding);
+                reader.ReadToEnd();
+            }
         }
         catch (Exception e)
         {
@@ -400,8 +407,8 @@ public class XXMain : MonoBehaviour
     {
         if (pkgType == PkgType.测试)
         {
-            GUIStyle fontStyle = GUIStyle.none;
-            // GUIStyle.none is a shared instance, so these settings change it globally.
+            // A style of its own: GUIStyle.none is shared.
+            GUIStyle fontStyle = new GUIStyle();
             fontStyle.fontSize = 30;
             fontStyle.fontStyle = FontStyle.Bold;
             fontStyle.alignment = TextAnchor.UpperLeft;

@@ -208,6 +208,10 @@ internal class XXPlatformMgr
                 // backslash would make the JSON invalid.
                 UnityCallNative("{\"cmd\": \"WXShare\" , \"path1\" : \"" + path + "\" , \"path2\" : \"" + path2 + "\"}");
             }
+            if (callBack != null)
+            {
+                callBack(byt, thumbData);
+            }
         }));
     }
 
@@ -306,6 +310,8 @@ internal class XXPlatformMgr
         {
             callBack(byt, thumbData);
         }
+        UnityEngine.Object.Destroy(tex);
+        UnityEngine.Object.Destroy(TexScale);
     }
 
     private static Texture2D Texture2DResize(Texture2D source, int newWidth, int newHeight)
@@ -320,6 +326,7 @@ internal class XXPlatformMgr
         readnewTexture.ReadPixels(new Rect(0, 0, newWidth, newHeight), 0, 0);
         readnewTexture.Apply();  //必需的操作
         RenderTexture.active = null;
+        RenderTexture.ReleaseTemporary(readerTexture);
         return readnewTexture;
     }
 
@@ -347,7 +354,7 @@ internal class XXPlatformMgr
         }
         File.WriteAllBytes(picSavePath + "/" + name, byt);
 
-        string[] path2 = { picSavePath };
+        string[] path2 = { picSavePath + "/" + name };
         if (Application.platform == RuntimePlatform.Android)
         {
             //鸿蒙类无法触发扫描

@@ -39,8 +39,8 @@ public class XXSocket
     {
         if (skt_ins == null)
         {
-            // The socket is reused across reconnects; Disconnect sets it to null so a new one gets
-            // built.
+            // The socket is reused across reconnects; Disconnect and a failed connect set it to null so
+            // a new one gets built.
             skt_ins = new Socket(ipType == XXSocketIpType.Ipv4 ? AddressFamily.InterNetwork : AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
         }
         try
@@ -66,6 +66,8 @@ public class XXSocket
         catch (System.Exception ex)
         {
             Debug.Log("BeginConnectError:" + ex.Message);
+            skt_ins.Close();
+            skt_ins = null;
             if (msgAction != null)
             {
                 msgAction(XXSocketMessage.connectErr);
@@ -78,7 +80,13 @@ public class XXSocket
     {
         try
         {
-            int sSpan = skt_ins.Send(databuff);
+            //非阻塞模式下一次可能只发出一部分,等可写后接着发剩下的
+            int sSpan = 0;
+            while (sSpan < databuff.Length)
+            {
+                skt_ins.Poll(-1, SelectMode.SelectWrite);
+                sSpan += skt_ins.Send(databuff, sSpan, databuff.Length - sSpan, SocketFlags.None);
+            }
             XXSocketConst.XXSocketLog("Send_Len:" + sSpan);
         }
         catch (Exception e)
@@ -183,11 +191,10 @@ public class XXSocket
             {
                 XXSocketConst.XXSocketLog("处理数据-> " + curPkg.idx);
                 lastPushIdx += 1;
-                // The index wraps after 65530, back to 1 rather than 0, to match the server's
-                // numbering.
-                if (lastPushIdx > 65530 || lastPushIdx < 0)
+                // The server's index wraps after 65530 back to 1, so the next one expected is 1 again.
+                if (lastPushIdx >= 65530 || lastPushIdx < 0)
                 {
-                    lastPushIdx = 1;
+                    lastPushIdx = 0;
                 }
             }
         }
@@ -210,8 +217,8 @@ public class XXSocket
     private bool CheckAllTempPkg()
     {
         List<XXSocketPkg> hasAddPkg = new List<XXSocketPkg>();
-        // A single forward pass. A waiting packet that sits in the list before its predecessor is
-        // released only on a later call.
+        // After each release the list is searched again from the start, so a waiting packet that
+        // sits before its predecessor is released too.
         for (int i = 0; i < tempPkgList.Count; i++)
         {
             if (tempPkgList[i].idx == lastPushIdx + 1)
@@ -219,10 +226,11 @@ public class XXSocket
                 pkgList.Add(tempPkgList[i]);
                 hasAddPkg.Add(tempPkgList[i]);
                 lastPushIdx += 1;
-                if (lastPushIdx > 65530 || lastPushIdx < 0)
+                if (lastPushIdx >= 65530 || lastPushIdx < 0)
                 {
-                    lastPushIdx = 1;
+                    lastPushIdx = 0;
                 }
+                i = -1;
             }
         }
         for (int i = 0; i < hasAddPkg.Count; i++)
@@ -258,6 +266,9 @@ public class XXSocket
         catch (System.Exception e)
         {
             XXSocketConst.XXSocketLog("DisconnectError:" + e.Message);
+            //对端已断开时Disconnect会抛出,socket仍要关闭
+            skt_ins.Close();
+            skt_ins = null;
         }
     }
 

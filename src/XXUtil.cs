@@ -127,7 +127,7 @@ public class XXUtil
     /// <returns></returns>
     public static string Md5ByFile(string file)
     {
-        FileStream stream = new FileStream(file, FileMode.Open);
+        FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read);
         var md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
         byte[] retVal = md5.ComputeHash(stream);
         stream.Close();
@@ -165,7 +165,7 @@ public class XXUtil
         var sb = new System.Text.StringBuilder();
         // Sorted by ordinal key order; empty values are skipped, and pairs are joined with no
         // separator.
-        var items = dic.OrderBy(o => o.Key).ToDictionary(o => o.Key.ToString(), p => p.Value.ToString());
+        var items = dic.OrderBy(o => o.Key).ToDictionary(o => o.Key.ToString(), p => p.Value);
         foreach (var item in items)
         {
             if (!string.IsNullOrEmpty(item.Value))
@@ -216,12 +216,11 @@ public class XXUtil
         string ret = path;
         if (XXConst.isLocal && XXConst.gameType == 1)
         {
-            // Throws when path has no slash; Replace also changes later matches of the first
-            // segment.
+            // Throws when path has no slash.
             string maintype = path.Substring(0, path.IndexOf("/"));
             if (maintype.IndexOf("_SQ") == -1)
             {
-                return path.Replace(maintype, maintype + "_SQ");
+                return path.Insert(maintype.Length, "_SQ");
             }
         }
 

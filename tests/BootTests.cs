@@ -84,6 +84,11 @@ public class RemoteStartTests : GameTest
         PlayerLoop.RunUntil(() => false, 0.3f);
         Assert.Null(XXConst.getValueByKey);
         Assert.DoesNotContain("更新完成", log);
+
+        // A font bundle that can't be read leaves the fonts as they are.
+        File.Delete(XXPath.resourcePath + "font.unity3d");
+        main.XXMain_LoadFont();
+        Assert.True(PlayerLoop.RunUntil(() => log.Contains("字体加载失败: " + XXPath.resourcePath + "font.unity3d"), 5), string.Join("\n", log));
         server.Dispose();
     }
 }

@@ -75,13 +75,13 @@ public class LifecycleTests : GameTest
         using var server = new TestServer();
         XXMain.SendToDD("say \"hi\"", server.url + "dd");
         XXConst.bSendToDD = true;
-        XXMain.SendToDD("say \"hi\"", server.url + "dd");
+        XXMain.SendToDD("say \"hi\"\n\\o/", server.url + "dd");
         XXMain.SendToDD("lost", "http://127.0.0.1:1/dd");
 
         Assert.Equal(new[] { "dd" }, server.requests);
         var json = JObject.Parse(server.bodies[0]);
         Assert.Equal("text", (string) json["msgtype"]);
-        Assert.Equal(" say 'hi' ", (string) json["text"]["content"]);
+        Assert.Equal(" say 'hi'\n\\o/ ", (string) json["text"]["content"]);
         Assert.Contains("SendToDD Error!!!!!!", log);
     }
 

@@ -87,7 +87,11 @@ public class LoaderTests : GameTest
         XXConst.serverMd5Dic["icon@pet@200.unity3d"] = TestServer.Md5(pet200);
         XXConst.serverMd5Dic["icon@pet@900101.unity3d"] = TestServer.Md5(File.ReadAllBytes(XXPath.resourcePath + "icon@pet@900101.unity3d"));
 
+        // A texture that arrives after the url changed is dropped.
+        loader.url = "Icon/pet/200";
         loader.url = "Icon/pet/555";
+        Assert.Equal("Icon/pet/900101", loader.texture.xxpath);
+        Assert.True(PlayerLoop.RunUntil(() => File.Exists(XXPath.resourcePath + "icon@pet@200.unity3d"), 5));
         Assert.Equal("Icon/pet/900101", loader.texture.xxpath);
         loader.url = "Icon/pet/200";
         Assert.True(PlayerLoop.RunUntil(() => loader.texture != null, 5));

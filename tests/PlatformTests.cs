@@ -76,6 +76,7 @@ public class PlatformTests : GameTest
         Application.platform = RuntimePlatform.Android;
         XXPlatformMgr.CaptureScreenshot("b.png");
         Assert.True(PlayerLoop.RunUntil(() => File.Exists(tempDir + "/0/Pictures/capture/b.png"), 5));
+        Assert.Contains(log, l => l.Contains("MediaScannerConnection.scanFile(") && l.Contains("/Pictures/capture/b.png"));
         Application.platform = RuntimePlatform.WindowsEditor;
         XXPlatformMgr.CaptureScreenshot();
         Assert.Contains("该平台未实现截图!", log);

@@ -36,6 +36,14 @@ public class SocketTests : GameTest
         server.ReadExactly(got);
         Assert.Equal(new byte[] { 1, 2, 3 }, got);
 
+        // A message larger than the socket's buffers goes out whole.
+        var big = new byte[16 << 20];
+        big[big.Length - 1] = 9;
+        var read = System.Threading.Tasks.Task.Run(() => { var b = new byte[big.Length]; server.ReadExactly(b); return b[^1]; });
+        helper.SendMsg(big);
+        Assert.True(read.Wait(10000));
+        Assert.Equal(9, read.Result);
+
         // 2 before 1, a heartbeat between, 1 split over two reads, 3 with no body.
         server.Write(Pkg(2, 20, "second"));
         server.Write(Pkg(0, 1003, ""));
@@ -58,6 +66,12 @@ public class SocketTests : GameTest
         server.Write(Pkg(1, 11, "again"));
         PlayerLoop.RunUntil(() => recv.Count == 5, 5);
         Assert.Equal("1:11:again", recv[4]);
+
+        // After 65530 the server's numbering starts again at 1.
+        byte[] wrap = Enumerable.Range(2, 65529).Select(i => Pkg(i, 12, "")).Append(Pkg(1, 13, "wrapped")).SelectMany(p => p).ToArray();
+        var write = server.WriteAsync(wrap, 0, wrap.Length);
+        Assert.True(PlayerLoop.RunUntil(() => recv.Count == 65535, 10));
+        Assert.Equal("1:13:wrapped", recv.Last());
 
         helper.XXSkt_Disconnect();
         listener.Stop();

@@ -48,7 +48,7 @@ public class UtilTests : GameTest
         File.WriteAllText(tempDir + "/abc.txt", "abc");
         Assert.Equal("900150983cd24fb0d6963f7d28e17f72", XXUtil.Md5ByFile(tempDir + "/abc.txt"));
 
-        Assert.Equal("a=1b=2", XXUtil.DictionaryRankByKey(new Dictionary<string, string> { { "b", "2" }, { "c", "" }, { "a", "1" } }));
+        Assert.Equal("a=1b=2", XXUtil.DictionaryRankByKey(new Dictionary<string, string> { { "b", "2" }, { "c", "" }, { "d", null }, { "a", "1" } }));
 
         XXUrl url = XXUtil.DecodeUrl("Icon/pet/100");
         Assert.Equal(("Icon/pet", "100", "icon@pet@100.unity3d"), (url.pkgPath, url.pkgName, url.abName));

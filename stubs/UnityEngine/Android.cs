@@ -24,7 +24,7 @@ namespace UnityEngine
         public void CallStatic(string methodName, params object[] args)
         {
             Debug.Log("AndroidJava " + className + "." + methodName + "(" +
-                      string.Join(", ", (args ?? new object[0]).Select(a => a is Array r ? a.GetType().Name.Replace("[]", "[" + r.Length + "]") : "" + a)) + ")");
+                      string.Join(", ", (args ?? new object[0]).Select(a => a is string[] s ? "[" + string.Join(", ", s) + "]" : a is Array r ? a.GetType().Name.Replace("[]", "[" + r.Length + "]") : "" + a)) + ")");
         }
 
         public T GetStatic<T>(string fieldName)

@@ -50,5 +50,10 @@ namespace UnityEngine.Networking
                 isDone = true;
             });
         }
+
+        // Nothing native to free here.
+        public void Dispose()
+        {
+        }
     }
 }

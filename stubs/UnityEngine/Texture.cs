@@ -80,6 +80,11 @@ namespace UnityEngine
         {
             return new RenderTexture(width, height);
         }
+
+        // Its pixels are left to the garbage collector.
+        public static void ReleaseTemporary(RenderTexture temp)
+        {
+        }
     }
 
     public static class Graphics
