@@ -69,7 +69,7 @@ public class SocketTests : GameTest
 
         // After 65530 the server's numbering starts again at 1.
         byte[] wrap = Enumerable.Range(2, 65529).Select(i => Pkg(i, 12, "")).Append(Pkg(1, 13, "wrapped")).SelectMany(p => p).ToArray();
-        var write = server.WriteAsync(wrap, 0, wrap.Length);
+        server.WriteAsync(wrap, 0, wrap.Length);
         Assert.True(PlayerLoop.RunUntil(() => recv.Count == 65535, 10));
         Assert.Equal("1:13:wrapped", recv.Last());
 
