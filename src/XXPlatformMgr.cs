@@ -36,9 +36,9 @@ internal class XXPlatformMgr
             {
                 // Needs a scene object named "OpenInstall" that has the OpenInstall component, or
                 // the next line throws a NullReferenceException.
-                GameObject insOpenIstallObj = GameObject.Find("OpenInstall");
+                GameObject openInstallObj = GameObject.Find("OpenInstall");
                 //唤起
-                insOpenIstallObj.GetComponent<io.openinstall.unity.OpenInstall>().Init();
+                openInstallObj.GetComponent<io.openinstall.unity.OpenInstall>().Init();
                 return "call";
             }
         }
@@ -185,14 +185,14 @@ internal class XXPlatformMgr
             if (Application.platform == RuntimePlatform.Android)
             {
                 sbyte[] mainData = new sbyte[byt.Length];
-                for (int tempi = 0; tempi < byt.Length; tempi++)
+                for (int i = 0; i < byt.Length; i++)
                 {
-                    mainData[tempi] = (sbyte)byt[tempi];
+                    mainData[i] = (sbyte)byt[i];
                 }
                 sbyte[] thumbDataM = new sbyte[thumbData.Length];
-                for (int tempi = 0; tempi < thumbData.Length; tempi++)
+                for (int i = 0; i < thumbData.Length; i++)
                 {
-                    thumbDataM[tempi] = (sbyte)thumbData[tempi];
+                    thumbDataM[i] = (sbyte)thumbData[i];
                 }
                 //0：分享给好友  1：分享到朋友圈
                 Unity_CallNative_ForShare(0, mainData, thumbDataM);
@@ -288,7 +288,7 @@ internal class XXPlatformMgr
         }
         // The texture is always screen-sized, even when the rect is smaller; the area outside the
         // rect keeps the texture's initial content.
-        Texture2D tex = new Texture2D((int)Screen.width, (int)Screen.height, TextureFormat.RGB24, true);
+        Texture2D tex = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, true);
         // ReadPixels must run after rendering finishes for the frame, which is why it waits for
         // end of frame.
         yield return new WaitForEndOfFrame();
@@ -338,7 +338,7 @@ internal class XXPlatformMgr
     private static void SaveImage(string name, byte[] byt)
     {
         string path = Application.persistentDataPath;
-        DirectoryInfo tempfolder = new DirectoryInfo(path);
+        DirectoryInfo persistentFolder = new DirectoryInfo(path);
         string picSavePath = path + "/temp/photo";
         // The HarmonyOS check is queried on every platform, but its result is used only on
         // Android.
@@ -346,7 +346,7 @@ internal class XXPlatformMgr
         Debug.Log("isHarmonyOs: " + recall);
         if (Application.platform == RuntimePlatform.Android)
         {
-            picSavePath = tempfolder.Parent.Parent.Parent.Parent.FullName + "/Pictures/capture";
+            picSavePath = persistentFolder.Parent.Parent.Parent.Parent.FullName + "/Pictures/capture";
         }
         if (!Directory.Exists(picSavePath))
         {
@@ -354,7 +354,7 @@ internal class XXPlatformMgr
         }
         File.WriteAllBytes(picSavePath + "/" + name, byt);
 
-        string[] path2 = { picSavePath + "/" + name };
+        string[] scanPaths = { picSavePath + "/" + name };
         if (Application.platform == RuntimePlatform.Android)
         {
             //鸿蒙类无法触发扫描
@@ -366,7 +366,7 @@ internal class XXPlatformMgr
             }
             else
             {
-                ScanFile(path2);
+                ScanFile(scanPaths);
             }
         }
         else if (Application.platform == RuntimePlatform.IPhonePlayer)
@@ -385,14 +385,14 @@ internal class XXPlatformMgr
         Debug.Log("h鸿蒙->" + path);
         UnityCallNative("{'cmd': \"SaveImage_HM\", \"path\" : \"" + path + "\"}");
     }
-    private static void ScanFile(string[] path)
+    private static void ScanFile(string[] paths)
     {
         using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
         {
             AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
             using (AndroidJavaObject context = new AndroidJavaObject("android.media.MediaScannerConnection", jo, null))
             {
-                context.CallStatic("scanFile", jo, path, null, null);
+                context.CallStatic("scanFile", jo, paths, null, null);
             }
         }
     }
