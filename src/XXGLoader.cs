@@ -18,11 +18,11 @@ public class XXGLoader : GLoader
         {
             string xx_url = url;
             //假如url是xx://Icon/dress/800102/b_default800102
-            string withouFgui = url.Replace(xx_prefix, "");
+            string withoutPrefix = url.Replace(xx_prefix, "");
             //最后剩下Icon/dress/800102
-            string resType = withouFgui.Substring(0, withouFgui.LastIndexOf("/"));
+            string resType = withoutPrefix.Substring(0, withoutPrefix.LastIndexOf("/"));
             //最后剩下b_default800102
-            string resName = withouFgui.Replace(resType + "/", "");
+            string resName = withoutPrefix.Replace(resType + "/", "");
 
 
             //得到真正的路劲,是Fgui能解析的
@@ -36,12 +36,12 @@ public class XXGLoader : GLoader
 
                 // The async load may finish after url changed; only apply the result if it still
                 // matches the request that started it.
-                if (url.Replace(xx_prefix, "") == withouFgui)
+                if (url.Replace(xx_prefix, "") == withoutPrefix)
                 {
                     //当前加载的资源是需要的资源
-                    string[] tmps = withouFgui.Split('/');
+                    string[] segments = withoutPrefix.Split('/');
                     //倒数第二项
-                    string shortPkgName = tmps[tmps.Length - 2];
+                    string shortPkgName = segments[segments.Length - 2];
                     url = "ui://" + shortPkgName + "/" + resName;
 
                     // A defaultSelectIndex of -1 skips driving the "c1" or "fxC" controller.
@@ -120,7 +120,7 @@ public class XXGLoader : GLoader
                             onExternalLoadSuccess(new NTexture(texture,path));
                     
                         }
-                        catch (System.Exception e)
+                        catch (Exception)
                         {
                             Debug.Log(" XXABMgr.LoadTexture ERROR: " + url);
                             onExternalLoadFailed();
@@ -179,13 +179,13 @@ public class XXGLoader : GLoader
 
             if (value != null && value.StartsWith("xx://"))
             {
-                string withouFgui = value.Replace("xx://", "");
-                string[] tmps = withouFgui.Split('/');
+                string withoutPrefix = value.Replace("xx://", "");
+                string[] segments = withoutPrefix.Split('/');
 
-                string resType = withouFgui.Substring(0, withouFgui.LastIndexOf("/"));
-                string resName = withouFgui.Replace(resType + "/", "");
+                string resType = withoutPrefix.Substring(0, withoutPrefix.LastIndexOf("/"));
+                string resName = withoutPrefix.Replace(resType + "/", "");
 
-                string shortPkgName = tmps[tmps.Length - 2];
+                string shortPkgName = segments[segments.Length - 2];
                 string fguiUrl = "ui://" + shortPkgName + "/" + resName;
 
                 if (_url == fguiUrl)
