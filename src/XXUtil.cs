@@ -11,8 +11,8 @@ public class XXUtil
     public static long XX_Util_GetTimeStamp()
     {
         // Whole seconds since the Unix epoch in UTC, rounded by Convert.ToInt64.
-        System.TimeSpan cha = (System.DateTime.Now.ToUniversalTime() - new System.DateTime(1970, 1, 1, 0, 0, 0, 0));
-        return Convert.ToInt64(cha.TotalSeconds);
+        System.TimeSpan span = (System.DateTime.Now.ToUniversalTime() - new System.DateTime(1970, 1, 1, 0, 0, 0, 0));
+        return Convert.ToInt64(span.TotalSeconds);
     }
 
 
@@ -30,10 +30,10 @@ public class XXUtil
     /// </summary>
     /// <param name="dictionary">Dictionary.</param>
     /// <param name="onlyValue"></param>
-    public static void PrintDic<T, T1>(Dictionary<T, T1> ieable, bool onlyValue = false)
+    public static void PrintDic<T, T1>(Dictionary<T, T1> dictionary, bool onlyValue = false)
     {
         Debug.Log("print Dictionary------------");
-        foreach (KeyValuePair<T, T1> opt in ieable)
+        foreach (KeyValuePair<T, T1> opt in dictionary)
         {
             if (onlyValue)
             {
@@ -47,10 +47,9 @@ public class XXUtil
     }
 
     /// <summary>
-    /// dic数据打印方法
+    /// list数据打印方法
     /// </summary>
-    /// <param name="dictionary">Dictionary.</param>
-    /// <param name="onlyValue"></param>
+    /// <param name="_list">List.</param>
     public static void PrintList<T>(List<T> _list)
     {
         Debug.Log("print List------------");
@@ -63,7 +62,7 @@ public class XXUtil
     /// <summary>
     /// ab数据打印方法
     /// </summary>
-    /// <param name="dictionary">AssetBundle.</param>
+    /// <param name="ab">AssetBundle.</param>
     public static void PrintABNameList(AssetBundle ab)
     {
         Debug.Log("print List------------");
@@ -125,9 +124,9 @@ public class XXUtil
     /// </summary>
     /// <param name="filePath">文件路径</param>
     /// <returns></returns>
-    public static string Md5ByFile(string file)
+    public static string Md5ByFile(string filePath)
     {
-        FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read);
+        FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
         var md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
         byte[] retVal = md5.ComputeHash(stream);
         stream.Close();
@@ -163,9 +162,9 @@ public class XXUtil
     public static string DictionaryRankByKey(Dictionary<string, string> dic)
     {
         var sb = new System.Text.StringBuilder();
-        // Sorted by ordinal key order; empty values are skipped, and pairs are joined with no
+        // Sorted by key (default string order); empty values are skipped, and pairs are joined with no
         // separator.
-        var items = dic.OrderBy(o => o.Key).ToDictionary(o => o.Key.ToString(), p => p.Value);
+        var items = dic.OrderBy(o => o.Key).ToDictionary(o => o.Key, p => p.Value);
         foreach (var item in items)
         {
             if (!string.IsNullOrEmpty(item.Value))
@@ -213,7 +212,6 @@ public class XXUtil
     /// <returns></returns>
     public static string GetSpecialPath(string path)
     {
-        string ret = path;
         if (XXConst.isLocal && XXConst.gameType == 1)
         {
             // Throws when path has no slash.
@@ -224,6 +222,6 @@ public class XXUtil
             }
         }
 
-        return ret;
+        return path;
     }
 }
