@@ -200,22 +200,22 @@ public class XXMain : MonoBehaviour
     public void LoadFont_Local()
     {
         string FontPath = "Font/";
-        string[] files;
-        string[] files1 = Directory.GetFiles(Application.dataPath + "/Resources/" + FontPath, "*.ttf");
-        files = new string[files1.Length];
-        for (int i = 0; i < files1.Length; i++)
+        string[] fileNames;
+        string[] fontFiles = Directory.GetFiles(Application.dataPath + "/Resources/" + FontPath, "*.ttf");
+        fileNames = new string[fontFiles.Length];
+        for (int i = 0; i < fontFiles.Length; i++)
         {
-            string _temp = files1[i].Substring(0, files1[i].LastIndexOf(".")); //去除后缀
+            string _temp = fontFiles[i].Substring(0, fontFiles[i].LastIndexOf(".")); //去除后缀
             // Path offset comes from the original full path, which still holds the same last slash
             // after the extension is cut.
-            _temp = _temp.Substring(files1[i].LastIndexOf("/") + 1); //去除路径
+            _temp = _temp.Substring(fontFiles[i].LastIndexOf("/") + 1); //去除路径
 
-            files[i] = _temp;
+            fileNames[i] = _temp;
         }
 
-        for (int i = 0; i < files.Length; i++)
+        for (int i = 0; i < fileNames.Length; i++)
         {
-            Font font = Resources.Load(FontPath + files[i], typeof(Font)) as Font;
+            Font font = Resources.Load(FontPath + fileNames[i], typeof(Font)) as Font;
             if (font != null)
             {
                 if (font.fontNames.Length > 0)
