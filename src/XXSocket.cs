@@ -81,13 +81,13 @@ public class XXSocket
         try
         {
             //非阻塞模式下一次可能只发出一部分,等可写后接着发剩下的
-            int sSpan = 0;
-            while (sSpan < databuff.Length)
+            int sentLen = 0;
+            while (sentLen < databuff.Length)
             {
                 skt_ins.Poll(-1, SelectMode.SelectWrite);
-                sSpan += skt_ins.Send(databuff, sSpan, databuff.Length - sSpan, SocketFlags.None);
+                sentLen += skt_ins.Send(databuff, sentLen, databuff.Length - sentLen, SocketFlags.None);
             }
-            XXSocketConst.XXSocketLog("Send_Len:" + sSpan);
+            XXSocketConst.XXSocketLog("Send_Len:" + sentLen);
         }
         catch (Exception e)
         {

@@ -36,10 +36,10 @@ class XXSocketHelper
     }
 
     //注册处理回调
-    public void RegisterSocketHandler(Action<string> _a1, Action<int, int, byte[]> _a2)
+    public void RegisterSocketHandler(Action<string> _noticeAction, Action<int, int, byte[]> _onRecv)
     {
-        noticeAction = _a1;
-        onRecv = _a2;
+        noticeAction = _noticeAction;
+        onRecv = _onRecv;
     }
 
     /// <summary>
