@@ -43,7 +43,7 @@ public class XXDownload
         xxdwn_url = _url;
         xxdwn_targetPath = _toPath;
         xxdwn_completeFun = _completeFun;
-        if (isNet == true)
+        if (isNet)
         {
             // Appends a time-based query string so cached copies are not reused; pass isNet false
             // for file URLs, which must stay unchanged.
