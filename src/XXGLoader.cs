@@ -94,7 +94,7 @@ public class XXGLoader : GLoader
                 }
             }
         
-            if (XXConst.isLocal && XXConst.gameType == 1)
+            if (XXConst.isLocal && XXConst.gameType == (int) XXMain.GameType.石器)
             {
                 if (tmpUrl.IndexOf("/")!=-1)
                 {

@@ -106,7 +106,7 @@ public class XXUtil
         xxUrl.abName = url.Replace("/", "@").ToLower() + ".unity3d";
 
         // Same "_SQ" rule as the loader, applied to pkgPath and originUrl only, never to abName.
-        if (XXConst.isLocal && XXConst.gameType == 1 && xxUrl.pkgPath.IndexOf("_SQ") == -1)
+        if (XXConst.isLocal && XXConst.gameType == (int) XXMain.GameType.石器 && xxUrl.pkgPath.IndexOf("_SQ") == -1)
         {
             string newPkg = xxUrl.pkgPath + "_SQ";
 
@@ -212,7 +212,7 @@ public class XXUtil
     /// <returns></returns>
     public static string GetSpecialPath(string path)
     {
-        if (XXConst.isLocal && XXConst.gameType == 1)
+        if (XXConst.isLocal && XXConst.gameType == (int) XXMain.GameType.石器)
         {
             // Throws when path has no slash.
             string maintype = path.Substring(0, path.IndexOf("/"));

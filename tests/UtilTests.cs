@@ -57,11 +57,11 @@ public class UtilTests : GameTest
         Assert.Equal("Icon/role/1/StandPose", XXUtil.GetSpecialPath("Icon/role/1/StandPose"));
 
         XXConst.isLocal = true;
-        XXConst.gameType = 1;
+        XXConst.gameType = (int) XXMain.GameType.石器;
         url = XXUtil.DecodeUrl("ui://Main/btn");
         Assert.Equal(("ui://Main_SQ/btn", "Main_SQ"), (url.originUrl, url.pkgPath));
         Assert.Equal("Icon_SQ/role/1/StandPose", XXUtil.GetSpecialPath("Icon/role/1/StandPose"));
-        XXConst.gameType = 0;
+        XXConst.gameType = (int) XXMain.GameType.魔力;
 
         Assert.Equal("", XXUtil.GetInfoByKey("default_font"));
         XXConst.configInfoDic = new Dictionary<string, string> { { "default_font", "FZY4JW" } };
